@@ -16,9 +16,9 @@ namespace Tests
 
         public SetupHelperTests()
         {
-            string standIn = Path.Combine(Runner.Here, "../../../../stubs/WatchFolder/bin/");
+            string standIn = Path.Combine(Runner.Here, "../../../../stubs/WatchFolder/");
             Directory.CreateDirectory(_dir);
-            File.Copy(standIn + "WatchFolder.exe", _dir + "WatchFolder.exe");
+            File.Copy(standIn + "bin/WatchFolder.exe", _dir + "WatchFolder.exe");
             File.Copy(standIn + "watchFolder.exe.config", _dir + "watchFolder.exe.config");
         }
 
