@@ -24,7 +24,7 @@ namespace Tests
 
         public void Dispose()
         {
-            foreach (Process process in Process.GetProcessesByName("WatchFolder"))
+            foreach (Process process in RunningWatchFolders())
             {
                 process.Kill();
             }
