@@ -71,7 +71,7 @@ namespace Tests
 
                 Assert.True(running.WaitForExit(5000));
                 Assert.Equal("false", EnableDeleteValue());
-                Assert.Equal(_dir + "WatchFolder", File.ReadAllLines(_dir + "WatchFolder.lnk")[0]);
+                Assert.Equal(_dir + "WatchFolder.exe", File.ReadAllLines(_dir + "WatchFolder.lnk")[0]);
                 Assert.Contains(Directory.GetFiles(_dir + "log/Application").Select(File.ReadAllText), entry => entry.Contains("DIR value") && entry.Contains(_dir));
                 Assert.Contains(RunningWatchFolders(), process => process.Id != running.Id);
             }

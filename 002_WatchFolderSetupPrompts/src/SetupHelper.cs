@@ -31,6 +31,7 @@ namespace WatchFolderSetupPrompts
             // config step fails.
             try
             {
+                base.Install(stateSaver);
                 System.Diagnostics.EventLog.WriteEntry("RUNATSTARTUP value", Context.Parameters["pRUNATSTARTUP"]);
                 System.Diagnostics.EventLog.WriteEntry("ENABLEDELETE value", Context.Parameters["pENABLEDELETE"]);
                 System.Diagnostics.EventLog.WriteEntry("DIR value", Context.Parameters["pDIR"]);
@@ -121,6 +122,7 @@ namespace WatchFolderSetupPrompts
             // Stops the tool before its files are removed, for the same locking reason as before
             // install.
             StopProgram("WatchFolder");
+            base.Uninstall(savedState);
         }
         protected override void OnAfterUninstall(IDictionary savedState)
         {
@@ -145,10 +147,9 @@ namespace WatchFolderSetupPrompts
                 IWshShortcut shortcut = (IWshShortcut)shell.CreateShortcut(shortcutLocation);
 
                 shortcut.Description = targetDescription;
-                // The target is the install folder plus the shortcut name with no extension or
-                // separator, so it relies on pDIR ending in a separator and on the name resolving
-                // to the executable.
-                shortcut.TargetPath = targetFileLocation + shortcutName;
+                // The target is the install folder plus the shortcut name and .exe with no
+                // separator, so it relies on pDIR ending in a separator.
+                shortcut.TargetPath = targetFileLocation + shortcutName + ".exe";
                 shortcut.Save();
             }
             catch (Exception ex)

@@ -11,9 +11,6 @@ namespace InstallUtil
 {
     class Program
     {
-        static readonly string[] InstallSteps = { "OnBeforeInstall", "Install", "OnAfterInstall", "OnCommitting", "Commit", "OnCommitted" };
-        static readonly string[] UninstallSteps = { "OnBeforeUninstall", "Uninstall", "OnAfterUninstall" };
-
         static void Main(string[] args)
         {
             // Context.LogMessage writes to the console; /NAME=value gives Parameters["NAME"] = value as given.
@@ -23,7 +20,6 @@ namespace InstallUtil
                 int equals = arg.IndexOf('=');
                 context.Parameters[arg.Substring(1, equals - 1)] = arg.Substring(equals + 1);
             }
-            string[] steps = args.Contains("/u") ? UninstallSteps : InstallSteps;
 
             Assembly assembly = Assembly.LoadFrom(args.Last());
             foreach (Type type in assembly.GetExportedTypes().Where(t => typeof(Installer).IsAssignableFrom(t)))
@@ -36,11 +32,30 @@ namespace InstallUtil
                 Installer installer = (Installer)Activator.CreateInstance(type);
                 installer.Context = context;
                 IDictionary savedState = new Hashtable();
-                foreach (string step in steps)
+                if (args.Contains("/u"))
                 {
-                    type.GetMethod(step, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                        .Invoke(installer, new object[] { savedState });
+                    Run(installer, "Uninstall", savedState);
                 }
+                else
+                {
+                    Run(installer, "Install", savedState);
+                    installer.Commit(savedState);
+                }
+            }
+        }
+
+        // Calls the step as installutil does. Mono's Installer.Install and Uninstall are empty, so
+        // where the step calls its base method, this runs the hooks that .NET's would run.
+        static void Run(Installer installer, string step, IDictionary savedState)
+        {
+            MethodInfo method = installer.GetType().GetMethod(step);
+            byte[] il = method.GetMethodBody().GetILAsByteArray();
+            bool callsBase = Enumerable.Range(0, il.Length - 4).Any(i => il[i] == 0x28 && il[i + 4] == 0x0A
+                && method.Module.ResolveMethod(BitConverter.ToInt32(il, i + 1)) == typeof(Installer).GetMethod(step));
+            foreach (string name in new[] { "OnBefore" + step, step, "OnAfter" + step }.Where(name => callsBase || name == step))
+            {
+                typeof(Installer).GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                    .Invoke(installer, new object[] { savedState });
             }
         }
     }
