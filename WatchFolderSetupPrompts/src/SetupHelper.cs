@@ -187,7 +187,6 @@ namespace WatchFolderSetupPrompts
 
                 foreach (System.Xml.XmlNode node in nodeList)
                 {
-                    System.Xml.XmlAttribute at = node.Attributes[0];
                     // Assumes every add element has key and value attributes; one without a key
                     // throws here, the exception is logged, and the file is left unsaved.
                     if (node.Attributes["key"].Value == "EnableDelete")
